@@ -227,7 +227,7 @@ namespace cmarcedit
                        sFunction = "break";
                    else if (args[i] == "-encoding")
                    {
-                       sEncoding = args[i + 1];
+                       try { sEncoding = Encoding.GetEncoding(int.Parse(args[i + 1])).WebName; } catch { sEncoding = args[i + 1]; }
                        i++;
                    }
                    else if (args[i] == "-make")

@@ -6,6 +6,7 @@ using meedit60;
 using marcvalidator;
 using System.Text;
 using melinked_data;
+using Helpers;
 
 namespace cmarcedit
 {

@@ -1,0 +1,7 @@
+namespace melinked_data
+{
+    public static class KnownValues
+    {
+        public const string VIAF_INDEX_LC_NACO = "lc";
+    }
+}
