@@ -538,7 +538,7 @@ namespace cmarcedit
                if (bBatch == true)
                {
                    iRecords = objE.BatchProcess(ref InputFile, ref OutputFile,
-                                 ref MXSLT_File, mengine60.mengine60.BATCH_FUNCTIONS.marc2xml, out iErrorMSG,false);
+                                 ref MXSLT_File, mengine60.mengine60.BATCH_FUNCTIONS.xml2marc, out iErrorMSG,false);
                    dFTime = System.DateTime.Now;
 
                    if (iRecords > 0)
@@ -722,7 +722,7 @@ namespace cmarcedit
                    iRecords = 0;
                    string[] sTypes = OutputFile.Split(";".ToCharArray());
                    iErrorMSG = 0;
-                   if (!Directory.Exists(OutputFile))
+                   if (!Directory.Exists(InputFile))
                    {
                        iRecords = -1;
                        
@@ -765,8 +765,8 @@ namespace cmarcedit
                        string sDest = "";
                        if (sType != "")
                        {
-                           sDest = InputFile + "processed_files" + sChar + Path.GetFileNameWithoutExtension(sSource) + ".xml";
-                           iRecords += objE.ReadXMLtoMARC(ref InputFile, ref OutputFile, ref XSLT_File,
+                           sDest = InputFile + "processed_files" + sChar + Path.GetFileNameWithoutExtension(sSource) + ".mrc";
+                           iRecords += objE.ReadXMLtoMARC(ref sType, ref sDest, ref XSLT_File,
                              ref MXSLT_File, false, out iErrorMSG, iMarcType);
                        }
                    }
