@@ -129,7 +129,6 @@ namespace cmarcedit
                    else if (args[i] == "-clean")
                    {
                        bClean = true;
-                       i++;
                    }
                    else if (args[i] == "-rules")
                    {
