@@ -120,6 +120,7 @@ namespace cmarcedit
                             }
                             if (!System.IO.File.Exists(tPath)) { continue; }
                             RunTask(mData_Path, mOutput_Path, tPath, true);
+                            mData_Path = mOutput_Path;
                             continue;
                         case "replace":
                             string replace_from = arrItem[1];
@@ -825,6 +826,7 @@ namespace cmarcedit
                     
 
                 }
+                if (mData_Path != mOutput_Path) File.Copy(mData_Path, mOutput_Path, true);
             }
             catch (Exception)
             { return; }
