@@ -32,6 +32,17 @@ namespace cmarcedit.Tests
             }
         }
 
+        // Writes the task file into the user's tasks folder, runs it in-process on the .mrk text and returns the result.
+        protected string Task(string task, string mrk, string input = "")
+        {
+            Directory.CreateDirectory(P("marcedit/tasks"));
+            Write("marcedit/tasks/t.txt", task);
+            Write("in.mrk", mrk);
+            Output = RunIn(input, "-s", "in.mrk", "-d", "out.mrk", "-task", "t.txt", "-experimental");
+            return Read("out.mrk");
+        }
+        protected string Output;
+
         protected string P(string name) { return Path.Combine(Dir, name); }
         protected string Write(string name, string text) { File.WriteAllText(P(name), text); return P(name); }
         protected string Read(string name) { return File.ReadAllText(P(name), Encoding.UTF8); }

@@ -466,6 +466,7 @@ namespace cmarcedit
                         }
                         if (total_mod > 0 && sOut.Trim().Length > 0)
                         {
+                            mData_Path = sOut;
                             Console.WriteLine("Delete Subfield Results:" + "\n" + total_mod.ToString() + " modifications were made." + "\n\n");
                         }
 
@@ -723,7 +724,7 @@ namespace cmarcedit
 
                             string[] swap_container2Information = new string[5] { container1HasIndicator1, container1HasIndicator2, container1HasSubfield, container1Regex, "0" };
 
-                            if (container1FuzzyMatch == 0) { swap_container2Information[4] = Convert.ToBoolean("0").ToString(); } else { swap_container2Information[4] = Convert.ToBoolean("1").ToString(); }
+                            if (container1FuzzyMatch == 0) { swap_container2Information[4] = Convert.ToBoolean(0).ToString(); } else { swap_container2Information[4] = Convert.ToBoolean(1).ToString(); }
 
 
                             int[] swap_otherInformation = new int[4] { container1MaxOccurance, container1MaxSubfieldOccurance, container1MatchCase, container1ReverseMatch };
