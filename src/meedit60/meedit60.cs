@@ -30,9 +30,9 @@ namespace meedit60
             return recs.Where(r => r.Count > 0).ToList();
         }
 
-        static string Save(IEnumerable<List<string>> recs)
+        static string Save(IEnumerable<List<string>> recs, string sOut = null)
         {
-            string sOut = Path.GetTempFileName();
+            sOut = sOut ?? Path.GetTempFileName();
             File.WriteAllText(sOut, string.Concat(recs.Select(r => string.Join(NL, r) + NL + NL)), new UTF8Encoding(false));
             return sOut;
         }

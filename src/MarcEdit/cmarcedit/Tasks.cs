@@ -613,7 +613,7 @@ namespace cmarcedit
                                             fieldso.f344 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
                                             break;
                                         case 3:
-                                            fieldso.f344 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            fieldso.f345 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
                                             break;
                                         case 4:
                                             fieldso.f346 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
