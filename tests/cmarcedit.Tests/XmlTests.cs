@@ -15,7 +15,7 @@ namespace cmarcedit.Tests
             "</xsl:for-each></collection></xsl:template></xsl:stylesheet>";
         const string BookXml = "<books><book><title>One</title></book><book><title>Two</title></book></books>";
 
-        string Mrk(string mrc) { Run("-s", mrc, "-d", "out.mrk", "-break"); return Read("out.mrk"); }
+        string Break(string mrc) { Run("-s", mrc, "-d", "out.mrk", "-break"); return Read("out.mrk"); }
 
         [Fact]
         public void Marcxml_and_back()
@@ -29,7 +29,7 @@ namespace cmarcedit.Tests
             Assert.Contains("2 records have been processed", Run("-s", "a.xml", "-d", "m.mrc", "-xmlmarc", "-marc8"));
             Assert.Equal(mrc, File.ReadAllBytes(P("m.mrc")));
             Run("-s", "a.xml", "-d", "u.mrc", "-xmlmarc", "-utf8");
-            Assert.Contains("=100  1\\$aSmi\u0301th", Mrk("u.mrc"));
+            Assert.Contains("=100  1\\$aSmi\u0301th", Break("u.mrc"));
         }
 
         [Fact]
@@ -43,10 +43,10 @@ namespace cmarcedit.Tests
             Assert.Contains("1 files have been generated", Run("-s", "in", "-d", ".mrc", "-marcxml", "-batch"));
             Assert.Contains("<marc:record>", Read("in/processed_files/a.xml"));
             Assert.Contains("2 records have been processed", Run("-s", "in", "-d", "b.xml", "-xmltomarc", "-batch", "-xslt", "b.xsl"));
-            Assert.Contains("=245  00$aTwo", Mrk("in/processed_files/b.mrc"));
+            Assert.Contains("=245  00$aTwo", Break("in/processed_files/b.mrc"));
             File.Copy(P("in/processed_files/a.xml"), P("in/c.xml"));
             Assert.Contains("1 files have been generated", Run("-s", "in", "-d", "c.xml", "-xmlmarc", "-batch"));
-            Assert.Contains("=001  ocm1", Mrk("in/processed_files/c.mrc"));
+            Assert.Contains("=001  ocm1", Break("in/processed_files/c.mrc"));
             Assert.Contains("2 records have been processed", Run("-s", "in", "-d", ".mrc", "-marctoxml", "-batch", "-xslt", "t.xsl"));
             Assert.Contains("<t>Second.</t>", Read("in/processed_files/a.xml"));
         }
@@ -61,12 +61,12 @@ namespace cmarcedit.Tests
             Run("-s", "a.mrc", "-d", "t.xml", "-marctoxml", "-xslt", "t.xsl");
             Assert.Contains("<t>Title /</t><t>Second.</t>", Read("t.xml"));
             Assert.Contains("2 records have been processed", Run("-s", "books.xml", "-d", "b.mrc", "-xmltomarc", "-xslt", "b.xsl"));
-            Assert.Contains("=245  00$aOne", Mrk("b.mrc"));
+            Assert.Contains("=245  00$aOne", Break("b.mrc"));
             Run("-s", "a.mrc", "-d", "a.xml", "-marcxml");
             Assert.Contains("1 records have been processed", Run("-s", "a.xml", "-d", "x.xml", "-xml", "-xslt", "t.xsl"));
             Assert.Contains("<t>Title /</t>", Read("x.xml"));
             Run("-s", "books.xml", "-d", "m.mrc", "-xmlmarc", "-mxslt", "b.xsl");
-            Assert.Contains("=245  00$aTwo", Mrk("m.mrc"));
+            Assert.Contains("=245  00$aTwo", Break("m.mrc"));
             Assert.Contains("nothere.xsl was unable to be located.  Stopping.", Run("-s", "a.xml", "-d", "x.xml", "-xml", "-xslt", "nothere.xsl"));
         }
 
@@ -78,9 +78,9 @@ namespace cmarcedit.Tests
             Write("n.xml", "<record xmlns='http://www.loc.gov/MARC21/slim'><leader>00000nam a2200000   4500</leader><datafield tag='500' ind1=' ' ind2=' '>" +
                 "<subfield code='a'>Note</subfield></datafield></record>");
             Run("-s", "p.xml", "-d", "p.mrc", "-xmlmarc");
-            Assert.Contains("=001  p1", Mrk("p.mrc"));
+            Assert.Contains("=001  p1", Break("p.mrc"));
             Run("-s", "n.xml", "-d", "n.mrc", "-xmlmarc");
-            Assert.Contains("=500  \\\\$aNote", Mrk("n.mrc"));
+            Assert.Contains("=500  \\\\$aNote", Break("n.mrc"));
             Write("bad.xml", "<record><leader>");
             Assert.Contains("Error Number: 3", Run("-s", "bad.xml", "-d", "b.mrc", "-xmlmarc"));
         }
