@@ -12,7 +12,7 @@ namespace meedit60
     {
         static List<string> Subs(string sData)
         {
-            return sData.Length > 2 ? sData.Substring(2).Split('$').Skip(1).ToList() : new List<string>();
+            return sData.Length > 2 ? sData.Substring(2).Split('$').Skip(1).Where(s => s.Length > 0).ToList() : new List<string>();
         }
 
         static string Join(string sData, IEnumerable<string> subs)
@@ -95,16 +95,16 @@ namespace meedit60
         // args: "=tag", subfield codes, text; p[1]: at most that many a field (0 = all). Removes the subfields (containing text).
         public string Remove_Subfield(ref string sPath, ref string[] args, ref int[] p, ref int iCount)
         {
-            return RemoveSubfields(sPath, args, p[1], (s, t) => null, ref iCount);
+            return RemoveSubfields(sPath, args, p[1], true, ref iCount);
         }
 
         // As Remove_Subfield, but removes only the text from those subfields.
         public string Remove_Subfield_Text(ref string sPath, ref string[] args, ref int[] p, ref int iCount)
         {
-            return RemoveSubfields(sPath, args, p[1], (s, t) => s[0] + s.Substring(1).Replace(t, ""), ref iCount);
+            return RemoveSubfields(sPath, args, p[1], false, ref iCount);
         }
 
-        static string RemoveSubfields(string sPath, string[] a, int iMax, Func<string, string, string> edit, ref int iCount)
+        static string RemoveSubfields(string sPath, string[] a, int iMax, bool bWhole, ref int iCount)
         {
             int n = 0;
             string text = a[2] ?? "";
@@ -113,9 +113,9 @@ namespace meedit60
                 int k = 0;
                 List<string> subs = Subs(d).Select(s =>
                 {
-                    if (!Wanted(a[1], s) || !s.Substring(1).Contains(text) || (iMax > 0 && k >= iMax) || (text == "" && edit(s, text) != null)) return s;
+                    if (!Wanted(a[1], s) || !s.Substring(1).Contains(text) || (iMax > 0 && k >= iMax) || (!bWhole && text == "")) return s;
                     k++;
-                    return edit(s, text);
+                    return bWhole ? null : s[0] + s.Substring(1).Replace(text, "");
                 }).Where(s => s != null).ToList();
                 n += k;
                 return k == 0 ? d : subs.Count == 0 ? null : Join(d, subs);
