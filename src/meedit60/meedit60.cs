@@ -167,29 +167,14 @@ namespace meedit60
         {
             string[] t = sTag.Split('|');
             string find = sFind, rep = sReplace;
-            int n = 0;
-            string sOut = Each(sPath, rec =>
+            return Fields(sPath, t[0], d =>
             {
-                for (int j = 0; j < rec.Count; j++)
-                {
-                    if (!Is(rec[j], t[0])) continue;
-                    string d = Data(rec[j]), e;
-                    int start, len;
-                    if (IsControl(t[0]))
-                    {
-                        if (!Position(t.Length > 1 ? t[1] : "", d, out start, out len)) continue;
-                        e = d.Substring(0, start) + Regex.Replace(d.Substring(start, len), find, rep) + d.Substring(start + len);
-                    }
-                    else
-                    {
-                        int k = iIndicators == 1 ? 0 : Math.Min(2, d.Length);
-                        e = d.Substring(0, k) + Regex.Replace(d.Substring(k), find, rep);
-                    }
-                    if (e != d) { rec[j] = rec[j].Substring(0, 6) + e; n++; }
-                }
-            });
-            iCount = n;
-            return sOut;
+                int start, len;
+                if (IsControl(t[0]))
+                    return Position(t.Length > 1 ? t[1] : "", d, out start, out len) ? d.Substring(0, start) + Regex.Replace(d.Substring(start, len), find, rep) + d.Substring(start + len) : d;
+                int k = iIndicators == 1 ? 0 : Math.Min(2, d.Length);
+                return d.Substring(0, k) + Regex.Replace(d.Substring(k), find, rep);
+            }, ref iCount);
         }
 
         // args: "=tag", indicators to find ('*' any), -, new indicators ('*' keeps that one).
@@ -197,18 +182,8 @@ namespace meedit60
         {
             string[] a = args;
             string ni = a[3].PadRight(2).Replace(' ', '\\');
-            int n = 0;
-            sPath = Each(sPath, rec =>
-            {
-                for (int j = 0; j < rec.Count; j++)
-                {
-                    string d = Data(rec[j]);
-                    if (!Is(rec[j], a[0]) || !IndMatch(d, a[1].PadRight(2), true)) continue;
-                    string e = (ni[0] == '*' ? d[0] : ni[0]).ToString() + (ni[1] == '*' ? d[1] : ni[1]) + d.Substring(2);
-                    if (e != d) { rec[j] = rec[j].Substring(0, 6) + e; n++; }
-                }
-            });
-            iCount = n;
+            sPath = Fields(sPath, a[0], d => !IndMatch(d, a[1].PadRight(2), true) ? d
+                : (ni[0] == '*' ? d[0] : ni[0]).ToString() + (ni[1] == '*' ? d[1] : ni[1]) + d.Substring(2), ref iCount);
         }
 
         public string RemoveBlankLines(ref string sPath, ref int iCount)
