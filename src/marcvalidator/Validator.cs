@@ -29,6 +29,12 @@ namespace marcvalidator
             return sPath;
         }
 
+        static void Note(StringBuilder sb, string sHead, List<string> faults)
+        {
+            if (faults.Count > 0)
+                sb.AppendLine(sHead).AppendLine("\t" + string.Join(Environment.NewLine + "\t", faults)).AppendLine();
+        }
+
         static IEnumerable<string[]> Subfields(string sData)
         {
             return sData.Split('\x1F').Skip(1).Where(s => s.Length > 0).Select(s => new string[] { s.Substring(0, 1), s.Substring(1) });
@@ -111,8 +117,7 @@ namespace marcvalidator
                         }
                     }
                 }
-                if (faults.Count > 0)
-                    sb.AppendLine(Id(r, n)).AppendLine("\t" + string.Join(Environment.NewLine + "\t", faults)).AppendLine();
+                Note(sb, Id(r, n), faults);
             }
             iError = 0;
             return Report(sb);
@@ -159,8 +164,7 @@ namespace marcvalidator
                 {
                     List<string> faults = Check(b);
                     n++;
-                    if (faults.Count > 0)
-                        sb.AppendLine("Record #" + n + ":").AppendLine("\t" + string.Join(Environment.NewLine + "\t", faults)).AppendLine();
+                    Note(sb, "Record #" + n + ":", faults);
                     if (bClean) (faults.Count > 0 ? err : ok).Write(b, 0, b.Length);
                 }
             }
@@ -171,12 +175,8 @@ namespace marcvalidator
         public string ValidateMnemonic(string sFile, bool bClean)
         {
             StringBuilder sb = new StringBuilder(), ok = new StringBuilder(), bad = new StringBuilder();
-            List<List<string>> recs = new List<List<string>> { new List<string>() };
-            foreach (string line in File.ReadAllLines(sFile, Encoding.UTF8))
-                if (line.Trim().Length == 0) recs.Add(new List<string>());
-                else recs[recs.Count - 1].Add(line);
             int n = 0;
-            foreach (List<string> rec in recs.Where(x => x.Count > 0))
+            foreach (List<string> rec in Marc.Records(sFile))
             {
                 List<string> faults = new List<string>();
                 n++;
@@ -186,8 +186,7 @@ namespace marcvalidator
                     if (line.Length < 6 || line[0] != '=' || line.Substring(4, 2) != "  ") faults.Add("Line is not =TAG followed by two spaces: " + line);
                     else if (!Marc.IsControl(line.Substring(1, 3)) && (line.Length < 9 || line[8] != '$')) faults.Add("Data field lacks two indicators and a subfield: " + line);
                 }
-                if (faults.Count > 0)
-                    sb.AppendLine("Record #" + n + ":").AppendLine("\t" + string.Join(Environment.NewLine + "\t", faults)).AppendLine();
+                Note(sb, "Record #" + n + ":", faults);
                 (faults.Count > 0 ? bad : ok).AppendLine(string.Join(Environment.NewLine, rec)).AppendLine();
             }
             if (bClean)

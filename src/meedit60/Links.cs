@@ -50,7 +50,7 @@ namespace meedit60
             string limit = ((h["LIMITCOLLECTION"] as string) ?? "").ToLower(), index = (h["VIAFINDEX"] as string) ?? "";
             Func<string, string, string, string> find = (label, heading, query) =>
                 (limit == "" || limit == label) && uris.ContainsKey(label) && heading != "" ? Lookup(uris[label], heading, query) : "";
-            List<List<string>> recs = Records(sSource);
+            List<List<string>> recs = mengine60.Marc.Records(sSource);
             foreach (List<string> rec in recs)
             {
                 for (int j = 0; j < rec.Count; j++)

@@ -20,7 +20,7 @@ namespace meedit60
         {
             if (sCond == "*") return true;
             Match m = Regex.Match(sCond, "^(.{3})([/$])([^=]*)=(.*)$");
-            string f = rec.FirstOrDefault(l => l.StartsWith("=") && Tag(l).Equals(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase));
+            string f = rec.FirstOrDefault(l => Is(l, m.Groups[1].Value));
             if (!m.Success || f == null) return false;
             string d = Data(f).Replace('\\', ' ');
             if (m.Groups[2].Value == "/")
@@ -46,7 +46,7 @@ namespace meedit60
             Dictionary<string, bool> on = new Dictionary<string, bool> { { "336", f.f336 }, { "337", f.f337_338 }, { "338", f.f337_338 },
                 { "344", f.f344 }, { "345", f.f345 }, { "346", f.f346 }, { "347", f.f347 }, { "380", f.f380 }, { "381", f.f381 } };
             int n = 0;
-            List<List<string>> recs = Records(sSource);
+            List<List<string>> recs = mengine60.Marc.Records(sSource);
             foreach (List<string> rec in recs)
             {
                 string before = string.Join(NL, rec);

@@ -20,16 +20,6 @@ namespace meedit60
 
         static readonly string NL = Environment.NewLine;
 
-        // The records of a .mrk file, each as its lines: the lines between blank lines.
-        static List<List<string>> Records(string sPath)
-        {
-            List<List<string>> recs = new List<List<string>> { new List<string>() };
-            foreach (string line in File.ReadAllLines(sPath, Encoding.UTF8))
-                if (line.Trim().Length == 0) recs.Add(new List<string>());
-                else recs[recs.Count - 1].Add(line);
-            return recs.Where(r => r.Count > 0).ToList();
-        }
-
         static string Save(IEnumerable<List<string>> recs, string sOut = null)
         {
             sOut = sOut ?? Path.GetTempFileName();
@@ -40,7 +30,7 @@ namespace meedit60
         // Runs edit over each record (its lines, changed in place) and saves the result.
         static string Each(string sPath, Action<List<string>> edit)
         {
-            List<List<string>> recs = Records(sPath);
+            List<List<string>> recs = mengine60.Marc.Records(sPath);
             recs.ForEach(edit);
             return Save(recs);
         }

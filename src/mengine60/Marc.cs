@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Helpers;
@@ -165,6 +166,16 @@ namespace mengine60
                 if (n.Length == 2 && Uri.IsHexDigit(n[0]) && Uri.IsHexDigit(n[1])) return ((char)System.Convert.ToInt32(n, 16)).ToString();
                 return m.Value;
             });
+        }
+
+        // The records of a .mrk file, each as its lines: the lines between blank lines.
+        internal static List<List<string>> Records(string sPath)
+        {
+            List<List<string>> recs = new List<List<string>> { new List<string>() };
+            foreach (string line in File.ReadAllLines(sPath, Encoding.UTF8))
+                if (line.Trim().Length == 0) recs.Add(new List<string>());
+                else recs[recs.Count - 1].Add(line);
+            return recs.Where(r => r.Count > 0).ToList();
         }
 
         // The records of a mnemonic file, each as its lines: a record starts with =LDR and ends at a blank line.
