@@ -20,7 +20,7 @@ namespace cmarcedit
         private static Boolean IsMARC(string sSource)
         {
             char[] cBuffer = new char[1024];
-            FileStream objF = new FileStream(sSource, FileMode.Open);
+            FileStream objF = new FileStream(sSource, FileMode.Open, FileAccess.Read);
             StreamReader objS = new StreamReader(objF, Encoding.GetEncoding(1252));
             
             objS.Read(cBuffer, 0, 1024);
@@ -186,7 +186,7 @@ namespace cmarcedit
 
                        try
                        {
-                           File.Create(OutputFile).Close();
+                           if (Array.IndexOf(args, "-split") < 0) File.Create(OutputFile).Close();
                        }
                        catch
                        {

@@ -73,6 +73,7 @@ namespace meedit60
                             string l = "=264  \\1" + Data(rec[j]).Substring(Math.Min(2, Data(rec[j]).Length));
                             rec.RemoveAt(j);
                             Insert(rec, l);
+                            j--;
                         }
                 if (f.f264_sign)
                     foreach (string l in rec.Where(l => Is(l, "260") || (Is(l, "264") && Data(l).StartsWith("\\1"))).ToList())

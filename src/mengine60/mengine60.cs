@@ -77,7 +77,6 @@ namespace mengine60
 
         public int Split_MARCFile(ref string sSource, ref string sFolder, int iRecords)
         {
-            if (File.Exists(sFolder) && new FileInfo(sFolder).Length == 0) File.Delete(sFolder); // the empty file -d made
             Directory.CreateDirectory(sFolder);
             List<byte[]> recs = Marc.Chunks(sSource);
             int iFile = 0;

@@ -43,6 +43,8 @@ namespace cmarcedit.Tests
             Assert.Contains("=590  \\\\$aLocal.\n\n", s);
             Task("add\t590\t\\\\$aNew.\t0\tnot there\n", Rec);
             Assert.Contains("0 modifications were made.", Output);
+            Task("add\t590\t\\\\$aNew.\tx\n", Rec);
+            Assert.Contains("Error processing Task.", Output);
         }
 
         [Fact]

@@ -62,6 +62,7 @@ namespace cmarcedit.Tests
             Write("d.mrk", Read("u.mrk").Replace("$a124", "$a123 (pbk.) "));
             Assert.Contains("This file likely has duplicate records.", Run("-dups?", "-s", "d.mrk"));
             MakeMrc("d.mrc", Read("d.mrk"));
+            File.SetAttributes(P("d.mrc"), FileAttributes.ReadOnly);
             Assert.Contains("001,010,020,022,035 as match points", Run("-dups?", "-s", "d.mrc"));
         }
     }

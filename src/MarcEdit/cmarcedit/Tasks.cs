@@ -830,7 +830,7 @@ namespace cmarcedit
                 if (mData_Path != mOutput_Path) File.Copy(mData_Path, mOutput_Path, true);
             }
             catch (Exception)
-            { return; }
+            { throw; }
         }
 
     }
