@@ -142,9 +142,8 @@ namespace cmarcedit
                             int replaceCount = 0;
                             if (replace_field_num > -1)
                             {
-                                 Records = replace_field;
-                                 Records = objEdit.fixRegEx(Records);
-                                 intRecordNums = Convert.ToInt32(replace_field_num);
+                                 Records = objEdit.fixRegEx(replace_field);
+                                 intRecordNums = replace_field_num;
                             }
                             sOut = objEdit.Replace_Special(ref mData_Path, ref replace_from, ref replace_to, 0, ref Records, intRecordNums, ref replaceCount);
 
@@ -288,23 +287,18 @@ namespace cmarcedit
                                 if (ndata[1] == "") { ndata[1] = "0"; }
                                 adv_mode = Convert.ToInt32(ndata[1]);
                             }
-                            adv_parameters[1] = Convert.ToInt32(adv_mode);
-                            adv_parameters[0] = Convert.ToInt32(aindi);
+                            adv_parameters[1] = adv_mode;
+                            adv_parameters[0] = aindi;
                         }
                         else
                         {
                             adv_parameters[0] = 0;
                             adv_parameters[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.NocaseSensitive);
-                            string smeArgs0 = "";
-                            string smeArgs1 = "";
-
                             string[] aCorder = arrItem[1].Split("$".ToCharArray());
                             if (aCorder.Length > 1)
                             {
-                                smeArgs0 = aCorder[0];
-                                smeArgs1 = aCorder[1];
-                                meArgs[0] = "=" + smeArgs0;
-                                meArgs[1] = smeArgs1;
+                                meArgs[0] = "=" + aCorder[0];
+                                meArgs[1] = aCorder[1];
                             }
                             else
                             {
@@ -315,34 +309,24 @@ namespace cmarcedit
                             switch (sAdvData)
                             {
                                 case "lowercase":
-                                    string lc3 = "(.)(.*)";
-                                    string lc4 = "$1lcase($+)";
-                                    meArgs[2] = lc3;
-                                    meArgs[3] = lc4;
+                                    meArgs[2] = "(.)(.*)";
+                                    meArgs[3] = "$1lcase($+)";
                                     break;
                                 case "uppercase":
-                                    string lc1 = "(.)(.*)";
-                                    string lc2 = "$1ucase($+)";
-                                    meArgs[2] = lc1;
-                                    meArgs[3] = lc2;
+                                    meArgs[2] = "(.)(.*)";
+                                    meArgs[3] = "$1ucase($+)";
                                     break;
                                 case "titlecase":
-                                    string lc5 = "(.)(.*)";
-                                    string lc6 = "$1titlecase($2)";
-                                    meArgs[2] = lc5;
-                                    meArgs[3] = lc6;
+                                    meArgs[2] = "(.)(.*)";
+                                    meArgs[3] = "$1titlecase($2)";
                                     break;
                                 case "initialcase":
-                                    string lc7 = "(.)(.)(.*)";
-                                    string lc8 = "$1ucase($2)lcase($3)";
-                                    meArgs[2] = lc7;
-                                    meArgs[3] = lc8;
+                                    meArgs[2] = "(.)(.)(.*)";
+                                    meArgs[3] = "$1ucase($2)lcase($3)";
                                     break;
                                 case "initialcharactercase":
-                                    string lc9 = "(^.)(.)";
-                                    string lc10 = "$1ucase($2)";
-                                    meArgs[2] = lc9;
-                                    meArgs[3] = lc10;
+                                    meArgs[2] = "(^.)(.)";
+                                    meArgs[3] = "$1ucase($2)";
                                     break;
                             }
                         }
@@ -451,8 +435,8 @@ namespace cmarcedit
                             iRemoveCount = Convert.ToInt32(data[0]);
                         }
 
-                        deleteParameters[1] = Convert.ToInt32(iRemoveCount);
-                        deleteParameters[0] = Convert.ToInt32(jegod);
+                        deleteParameters[1] = iRemoveCount;
+                        deleteParameters[0] = jegod;
 
                         int total_mod = 0;
                         sOut = "";
@@ -530,7 +514,7 @@ namespace cmarcedit
                             hashTable["LCID"] = Convert.ToBoolean(Convert.ToInt32(linkHash["option1"]));
                             hashTable["OCLCWORKID"] = Convert.ToBoolean(Convert.ToInt32(linkHash["option4"]));
                             hashTable["AUTOSUBJECT"] = Convert.ToBoolean(Convert.ToInt32(linkHash["option2"]));
-                            hashTable["OCLCFIELD"] = (string)linkHash["option5"];
+                            hashTable["OCLCFIELD"] = linkHash["option5"];
                             hashTable["F3xx"] = Convert.ToBoolean(Convert.ToInt32(linkHash["option6"]));
 
                             hashTable["LIMITCOLLECTION"] = "";
@@ -590,7 +574,7 @@ namespace cmarcedit
                         {
                             mData_Path = sRetVar_bNFC;
                         }
-                        Console.WriteLine("Build New Field Task has completed.\nCritiera: " + ((string)bNF["pattern"]) + "\n" + bNFC.ToString() + " modifications have been made.");
+                        Console.WriteLine("Build New Field Task has completed.\nCritiera: " + bNF["pattern"] + "\n" + bNFC.ToString() + " modifications have been made.");
                         continue;
                     case "rdahelper":
                             meedit60.meedit60.RDAFields fieldso = new meedit60.meedit60.RDAFields();
