@@ -126,26 +126,26 @@ namespace cmarcedit
                             string replace_from = arrItem[1];
                             string replace_to = arrItem[2];
                             string replace_field = String.Empty;
-                            int replace_field_num = -1;
+                            int replace_field_options = -1;
                             if (arrItem.Length > 4)
                             {
                                 try
                                 {
                                     replace_field = arrItem[4];
-                                    replace_field_num = Convert.ToInt32(arrItem[5]);
+                                    replace_field_options = Convert.ToInt32(arrItem[5]);
                                 }
                                 catch { }
                             }
                             string sOut = "";
-                            string Records = String.Empty;
-                            int intRecordNums = Convert.ToInt32(arrItem[3]);
+                            string replace_tag = String.Empty;
+                            int replace_options = Convert.ToInt32(arrItem[3]);
                             int replaceCount = 0;
-                            if (replace_field_num > -1)
+                            if (replace_field_options > -1)
                             {
-                                 Records = objEdit.fixRegEx(replace_field);
-                                 intRecordNums = replace_field_num;
+                                 replace_tag = objEdit.fixRegEx(replace_field);
+                                 replace_options = replace_field_options;
                             }
-                            sOut = objEdit.Replace_Special(ref mData_Path, ref replace_from, ref replace_to, 0, ref Records, intRecordNums, ref replaceCount);
+                            sOut = objEdit.Replace_Special(ref mData_Path, ref replace_from, ref replace_to, 0, ref replace_tag, replace_options, ref replaceCount);
 
                             if (replaceCount > 0 && sOut.Length > 0)
                             {
@@ -203,11 +203,11 @@ namespace cmarcedit
 
                             continue;
                         case "add":
-                            int iTest = 0;
+                            int subfieldEditCount = 0;
                             string add_records = "";
                             sAdvData = arrItem[1];
                             string addField = arrItem[2];
-                            int add_field = Convert.ToInt32(arrItem[3]);
+                            int add_mode = Convert.ToInt32(arrItem[3]);
                             if (arrItem.Length > 4)
                             {
                                 add_records = arrItem[4];
@@ -216,7 +216,7 @@ namespace cmarcedit
                             int addCount = 0;
                             sAdvData = "=" + sAdvData + "  " + addField;
 
-                            outstring = objEdit.AddField(ref mData_Path, ref sAdvData, add_field, add_records, ref addCount);
+                            outstring = objEdit.AddField(ref mData_Path, ref sAdvData, add_mode, add_records, ref addCount);
                             if (outstring.Trim().Length > 0 || addCount > 0)
                             {
                                 mData_Path = outstring;
@@ -225,13 +225,13 @@ namespace cmarcedit
 
                             continue;
                         case "delete":
-                            int delete_field = 0;
+                            int delete_mode = 0;
                             bool delete_check_ind = false;
                             bool delete_wildcard_ind = false;
 
                             sAdvData = arrItem[1];
                             string deleteField = arrItem[2];
-                            delete_field = Convert.ToInt32(arrItem[3]);
+                            delete_mode = Convert.ToInt32(arrItem[3]);
                             if (arrItem.Length > 4)
                             {
                                 delete_check_ind = Convert.ToBoolean(arrItem[4]);
@@ -244,7 +244,7 @@ namespace cmarcedit
                             
                             int deleteCount = 0;
 
-                            outstring = objEdit.DeleteField(ref mData_Path, ref sAdvData, ref deleteField, delete_field, delete_check_ind, delete_wildcard_ind, ref deleteCount);
+                            outstring = objEdit.DeleteField(ref mData_Path, ref sAdvData, ref deleteField, delete_mode, delete_check_ind, delete_wildcard_ind, ref deleteCount);
                             if (outstring.Trim().Length > 0 || deleteCount > 0)
                             {
                                 mData_Path = outstring;
@@ -263,32 +263,32 @@ namespace cmarcedit
                               if (arrItem[0].ToLower() == "subfield_edit")
                               {
                                   sAdvData = arrItem[1];
-                                  string aEdit2 = arrItem[2];
+                                  string edit_subfields = arrItem[2];
                                   sOut = arrItem[3];
-                                  string aRep2 = arrItem[4];
+                                  string edit_replace = arrItem[4];
 
                             adv_parameters[0] = 0;
                             meArgs[0] = "=" + sAdvData;
-                            meArgs[1] = aEdit2;
+                            meArgs[1] = edit_subfields;
                             meArgs[2] = sOut;
-                            meArgs[3] = aRep2;
-                            int aindi = 0;
-                            int adv_mode = 0;
+                            meArgs[3] = edit_replace;
+                            int editMode = 0;
+                            int editCase = 0;
                             string[] ndata = arrItem[5].Split("|".ToCharArray());
                             if (ndata.Length == 1)
                             {
-                                aindi = 0;
-                                adv_mode = Convert.ToInt32(ndata[0]);
+                                editMode = 0;
+                                editCase = Convert.ToInt32(ndata[0]);
                             }
                             else
                             {
                                 if (ndata[0] == "") { ndata[0] = "0"; }
-                                aindi = Convert.ToInt32(ndata[0]);
+                                editMode = Convert.ToInt32(ndata[0]);
                                 if (ndata[1] == "") { ndata[1] = "0"; }
-                                adv_mode = Convert.ToInt32(ndata[1]);
+                                editCase = Convert.ToInt32(ndata[1]);
                             }
-                            adv_parameters[1] = adv_mode;
-                            adv_parameters[0] = aindi;
+                            adv_parameters[1] = editCase;
+                            adv_parameters[0] = editMode;
                         }
                         else
                         {
@@ -331,7 +331,7 @@ namespace cmarcedit
                             }
                         }
                         sOut = "";
-                        iTest = 0;
+                        subfieldEditCount = 0;
                         string tagName = meArgs[0].Substring(1);
                         if (adv_parameters[1] == Convert.ToInt32(meedit60.meedit60.TextCompare.NocaseSensitive))
                         {
@@ -345,9 +345,9 @@ namespace cmarcedit
                             {
                                 if (adv_parameters[0] == 103)
                                 {
-                                    sOut = objEdit.Advanced_Edit(ref mData_Path, ref meArgs, ref adv_parameters, ref iTest);
+                                    sOut = objEdit.Advanced_Edit(ref mData_Path, ref meArgs, ref adv_parameters, ref subfieldEditCount);
                                 }
-                                else { sOut = objEdit.Edit_ControlField(ref mData_Path, ref meArgs, ref iTest); }
+                                else { sOut = objEdit.Edit_ControlField(ref mData_Path, ref meArgs, ref subfieldEditCount); }
                                 
 
                             }
@@ -364,11 +364,11 @@ namespace cmarcedit
                                 if (adv_parameters[0] == 103)
                                 {
                                     adv_parameters[0] = 103;
-                                    sOut = objEdit.Advanced_Edit(ref mData_Path, ref meArgs, ref adv_parameters, ref iTest);
+                                    sOut = objEdit.Advanced_Edit(ref mData_Path, ref meArgs, ref adv_parameters, ref subfieldEditCount);
                                 }
                                 else
                                 {
-                                    sOut = objEdit.Edit_Subfield(ref mData_Path, ref meArgs, ref adv_parameters, ref iTest);
+                                    sOut = objEdit.Edit_Subfield(ref mData_Path, ref meArgs, ref adv_parameters, ref subfieldEditCount);
                                 }
                             }
                         }
@@ -382,19 +382,19 @@ namespace cmarcedit
                             if (adv_parameters[0] == 103)
                             {
                                 adv_parameters[0] = 103;
-                                sOut = objEdit.Advanced_Edit(ref mData_Path, ref meArgs, ref adv_parameters, ref iTest);
+                                sOut = objEdit.Advanced_Edit(ref mData_Path, ref meArgs, ref adv_parameters, ref subfieldEditCount);
                             }
                             else
                             {
-                                sOut = objEdit.Edit_Subfield(ref mData_Path, ref meArgs, ref adv_parameters, ref iTest);
+                                sOut = objEdit.Edit_Subfield(ref mData_Path, ref meArgs, ref adv_parameters, ref subfieldEditCount);
                             }
                         }
 
-                         if (iTest > 0 && sOut.Trim().Length > 0)
+                         if (subfieldEditCount > 0 && sOut.Trim().Length > 0)
                          {
                              mData_Path = sOut;
                          }
-                         Console.WriteLine("Edit Subfield Results:" + "\n" + iTest + " modifications were made." + "\n\n");
+                         Console.WriteLine("Edit Subfield Results:" + "\n" + subfieldEditCount + " modifications were made." + "\n\n");
 
                          continue;
                         case "subfield_remove":
@@ -403,7 +403,7 @@ namespace cmarcedit
                         string unwanted_subfield = arrItem[3];
                         string options = arrItem[4];
 
-                        int jegod = 0;
+                        int removeMode = 0;
                         int iRemoveCount = 0;
 
                         int[] deleteParameters = new int[2];
@@ -422,7 +422,7 @@ namespace cmarcedit
                             {
                                 data[0] = "0";
                             }
-                            jegod = Convert.ToInt32(data[0]);
+                            removeMode = Convert.ToInt32(data[0]);
                             if (data[1] == "")
                             {
                                 data[1] = "0";
@@ -431,12 +431,12 @@ namespace cmarcedit
                         }
                         else
                         {
-                            jegod = 0;
+                            removeMode = 0;
                             iRemoveCount = Convert.ToInt32(data[0]);
                         }
 
                         deleteParameters[1] = iRemoveCount;
-                        deleteParameters[0] = jegod;
+                        deleteParameters[0] = removeMode;
 
                         int total_mod = 0;
                         sOut = "";
@@ -577,74 +577,74 @@ namespace cmarcedit
                         Console.WriteLine("Build New Field Task has completed.\nCritiera: " + bNF["pattern"] + "\n" + bNFC.ToString() + " modifications have been made.");
                         continue;
                     case "rdahelper":
-                            meedit60.meedit60.RDAFields fieldso = new meedit60.meedit60.RDAFields();
+                            meedit60.meedit60.RDAFields rdaFields = new meedit60.meedit60.RDAFields();
                         
                             if(arrItem[1].IndexOf("|") > -1)
                             {
                                 string[] fieldList = arrItem[1].Split("|".ToCharArray());
-                                int countar = 0;
+                                int fieldIndex = 0;
                                 foreach (string field in fieldList)
                                 {
-                                    switch (countar)
+                                    switch (fieldIndex)
                                     {
                                         case 0:
-                                            fieldso.f336 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.f336 = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 1:
-                                            fieldso.f337_338 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.f337_338 = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 2:
-                                            fieldso.f344 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.f344 = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 3:
-                                            fieldso.f345 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.f345 = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 4:
-                                            fieldso.f346 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.f346 = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 5:
-                                            fieldso.f347 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.f347 = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 6:
-                                            fieldso.f380 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.f380 = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 7:
-                                            fieldso.f381 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.f381 = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 8:
-                                            fieldso.fQualified_Info = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.fQualified_Info = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 9:
-                                            fieldso.f040 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.f040 = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 10:
-                                            fieldso.f260 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.f260 = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 11:
-                                            fieldso.dGMD = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.dGMD = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 12:
-                                            fieldso.fGMD = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.fGMD = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 13:
-                                            fieldso.fAbbrev = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.fAbbrev = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 14:
-                                            fieldso.f264_sign = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.f264_sign = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
                                         case 15:
-                                            fieldso.f502 = Convert.ToBoolean(Convert.ToInt32(fieldList[countar]));
+                                            rdaFields.f502 = Convert.ToBoolean(Convert.ToInt32(fieldList[fieldIndex]));
                                             break;
 
                                     }
-                                    countar++;
+                                    fieldIndex++;
                                 }
 
                                 string abbrevFile = helpers.ConfigDataPath() + "rda_abbrev.txt";
                                 string fieldFile = helpers.ConfigDataPath() + "rda_fields.txt";
 
-                                int rfLoader = 0;
-                                objEdit.AACR2TwoRDA(mData_Path, mOutput_Path, fieldso, abbrevFile, fieldFile, ref rfLoader);
+                                int rdaCount = 0;
+                                objEdit.AACR2TwoRDA(mData_Path, mOutput_Path, rdaFields, abbrevFile, fieldFile, ref rdaCount);
                                 mData_Path = mOutput_Path;
                                 
 
@@ -664,10 +664,10 @@ namespace cmarcedit
                             objEdit.Change_Indicators(ref mData_Path, ref meChanges, ref intTotal);
                             continue;
                         case "swap":
-                            var sequentialIndicator1 = arrItem[1];
-                            var sequentialIndicator2 = arrItem[2];
-                            var hasIndicator1 = arrItem[3];
-                            var hasIndicator2 = arrItem[4];
+                            var swap_tag = arrItem[1];
+                            var swap_subfields = arrItem[2];
+                            var swap_newtag = arrItem[3];
+                            var swap_newsubfield = arrItem[4];
                             var container1HasIndicator1 = arrItem[5];
                             var container1HasIndicator2 = arrItem[6];
                             var container1HasSubfield = arrItem[7];
@@ -702,7 +702,7 @@ namespace cmarcedit
                                 container1Copy_BeforeController = Convert.ToInt32(arrItem[14]);
                             }
 
-                            string[] swap_container1Information = new string[] { sequentialIndicator1, sequentialIndicator2, hasIndicator1, hasIndicator2, container1Copy_BeforeController.ToString() };
+                            string[] swap_container1Information = new string[] { swap_tag, swap_subfields, swap_newtag, swap_newsubfield, container1Copy_BeforeController.ToString() };
                             if (swap_container1Information[1].Length == 0)
                                 swap_container1Information[1] = "**";
 
@@ -712,14 +712,14 @@ namespace cmarcedit
 
 
                             int[] swap_otherInformation = new int[4] { container1MaxOccurance, container1MaxSubfieldOccurance, container1MatchCase, container1ReverseMatch };
-                            int swap_fieldync = 0;
-                            string swapString = objEdit.Swap_Fields(ref mData_Path, ref swap_container1Information, ref swap_container2Information, ref swap_otherInformation, ref swap_fieldync);
-                            if (swap_fieldync > 0 && swapString.Trim().Length > 0)
+                            int swap_count = 0;
+                            string swapString = objEdit.Swap_Fields(ref mData_Path, ref swap_container1Information, ref swap_container2Information, ref swap_otherInformation, ref swap_count);
+                            if (swap_count > 0 && swapString.Trim().Length > 0)
                             {
                                 mData_Path = swapString;
                             }
                             
-                            Console.WriteLine("Swap Field Function Completed.\n" + swap_fieldync.ToString() + " modifications were made.");
+                            Console.WriteLine("Swap Field Function Completed.\n" + swap_count.ToString() + " modifications were made.");
 
                             continue;
                         case "converttodecimal":
@@ -785,12 +785,12 @@ namespace cmarcedit
                             }
                             sreader.Close();
 
-                            string toe = "";
+                            string cleanString = "";
                             int numChanged = 0;
                             bool cleanSmartIT = false;
-                          toe = objEdit.CleanSmartCharaters(mData_Path, hashT, ref cleanSmartIT, ref numChanged);
+                          cleanString = objEdit.CleanSmartCharaters(mData_Path, hashT, ref cleanSmartIT, ref numChanged);
 
-                             if (cleanSmartIT) { mData_Path = toe;
+                             if (cleanSmartIT) { mData_Path = cleanString;
                                     Console.WriteLine("Smart Character Clean-up has completed. Characters Changed: " + numChanged.ToString());
                                     }
                             continue;
