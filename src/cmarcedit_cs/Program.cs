@@ -75,7 +75,7 @@ namespace cmarcedit
            String TaskFile = "";
            String XSLT_File = "";
            String MXSLT_File = "";
-           string sEncodingCode = "2000";
+           string sBufferSize = "2000";
            bool bIsPretty = false;
            bool bsilent = false;
            string sEncoding = "marc8";
@@ -99,7 +99,7 @@ namespace cmarcedit
            
            objE.IsCOM = true;
            int iErrorMSG = 0;
-           int iErrorCount = 0;
+           int iRecordCount = 0;
 
            bool bBatch = false;
            bool bClean = false;
@@ -211,7 +211,7 @@ namespace cmarcedit
                        sFunction = "view";
                    else if (args[i] == "-buffer")
                    {
-                       sEncodingCode = args[i + 1];
+                       sBufferSize = args[i + 1];
                        i++;
                    }
                    else if (args[i] == "-pretty")
@@ -912,7 +912,6 @@ namespace cmarcedit
 
                if (bexperimental == false)
                {
-                   string sMonoPath = "";
                    
                    if (!IsWindows())
                    {
@@ -926,7 +925,7 @@ namespace cmarcedit
                    }
                    else
                    {
-                       objSInfo.FileName = "\"" + sMonoPath + helpers.AppPath() + "MarcEdit.exe\"";
+                       objSInfo.FileName = "\"" + helpers.AppPath() + "MarcEdit.exe\"";
 
                        objSInfo.Arguments = "/task " + QuoteArgument(TaskFile)
                                                     + " " + QuoteArgument(InputFile) + " " + QuoteArgument(OutputFile)
@@ -1128,10 +1127,10 @@ namespace cmarcedit
                    }
                }
 
-               if (sEncodingCode.Trim().Length > 0 && helpers.IsNumeric(sEncodingCode, ""))
+               if (sBufferSize.Trim().Length > 0 && helpers.IsNumeric(sBufferSize, ""))
                {
                    int iRequested = 0;
-                   if (int.TryParse(sEncodingCode.Trim(), out iRequested) && iRequested > 0)
+                   if (int.TryParse(sBufferSize.Trim(), out iRequested) && iRequested > 0)
                        iBuffer = iRequested;
                    StreamReader objStream = new StreamReader(InputFile, Encoding.GetEncoding(1252), false);
                    char[] data = new char[iBuffer];
@@ -1139,7 +1138,7 @@ namespace cmarcedit
                    Console.WriteLine(data);
                    objStream.Close();
                }
-               else if (sEncodingCode.ToLower() == "all")
+               else if (sBufferSize.ToLower() == "all")
                {
                    StreamReader objStream = new StreamReader(InputFile, Encoding.GetEncoding(1252), false);
                    Console.WriteLine(objStream.ReadToEnd());
@@ -1179,9 +1178,6 @@ namespace cmarcedit
                    {
                        XmlNode xNodeName = xNode.SelectSingleNode("name");
                        XmlNodeList xNodeIdentifier = xNode.SelectNodes("label");
-                       XmlNode xNodeURI = xNode.SelectSingleNode("uri");
-                       XmlNode xNodePath = xNode.SelectSingleNode("path");
-                       XmlNode xNodePatttern = xNode.SelectSingleNode("pattern");
 
                        if (xNodeIdentifier != null)
                        {
@@ -1309,9 +1305,9 @@ namespace cmarcedit
                    string sTemp = System.IO.Path.GetTempFileName();
                    sDest = System.IO.Path.GetTempFileName();
                    int iReturn = 0;
-                   iErrorCount = objReader.ReadMarc(ref InputFile,
+                   iRecordCount = objReader.ReadMarc(ref InputFile,
                                 ref sTemp, out iReturn, 4);
-                   if (iErrorCount > 0)
+                   if (iRecordCount > 0)
                        InputFile = sTemp;
                }
                //Copy new rules file to profile directory if updated
@@ -1353,7 +1349,7 @@ namespace cmarcedit
                    if (!OutputFile.ToLower().EndsWith(".mrk"))
                    {
                        int iReturn = 0;
-                       iErrorCount = objReader.ReadMnemonic(ref sDest,
+                       iRecordCount = objReader.ReadMnemonic(ref sDest,
                                           ref OutputFile, out iReturn);
                    }
                    else
@@ -1376,7 +1372,7 @@ namespace cmarcedit
                        sDest = System.IO.Path.GetTempFileName();
                        File.Copy(OutputFile, sDest, true);
                        int iReturn = 0;
-                       iErrorCount = objReader.ReadMnemonic(ref sDest,
+                       iRecordCount = objReader.ReadMnemonic(ref sDest,
                                           ref OutputFile, out iReturn);
                        try
                        {
